@@ -12,8 +12,9 @@ namespace AppServer
 
     /// <summary>
     /// One instance per session; the session's user is set by a successful ProgramLogin.
+    /// Mono sends a fault's reason to the client only with IncludeExceptionDetailInFaults.
     /// </summary>
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class Program : IProrrateoService
     {
         /// <summary>
