@@ -54,11 +54,19 @@ namespace AppServer
         }
 
         /// <summary>
+        /// Prints the call's line: the operation, the session's user and the arguments.
+        /// </summary>
+        private void Print(string operation, IEnumerable args)
+        {
+            Console.WriteLine(operation + " [" + this.user + "] " + Text(args));
+        }
+
+        /// <summary>
         /// Prints the call's line, then refuses it in a session with no successful login.
         /// </summary>
         private void Enter(string operation, params object[] args)
         {
-            Console.WriteLine(operation + " [" + this.user + "] " + Text(args));
+            this.Print(operation, args);
             if (this.user == null)
             {
                 throw new FaultException(operation + ": no user has logged in");
@@ -79,7 +87,7 @@ namespace AppServer
 
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
-            Console.WriteLine("ProgramLogin [" + this.user + "] " + Text(pDataIN ?? new object[0]));
+            this.Print("ProgramLogin", pDataIN ?? new object[0]);
             pDataOUT = new object[0];
             if (pDataIN == null || pDataIN.Length < 2 || string.IsNullOrEmpty(pDataIN[0] as string) || string.IsNullOrEmpty(pDataIN[1] as string))
             {
