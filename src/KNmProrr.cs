@@ -55,8 +55,9 @@ namespace KNmProrrBD
         private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         /// <summary>
-        /// Retries once after a connection failure or a timeout. A failure in the retried call is
-        /// not caught here and leaves with its own exception type.
+        /// Retries once after a connection failure. After a timeout the server may already have
+        /// applied Delta, so it reconnects and reports the timeout with Message without resending.
+        /// A failure in the retried call is not caught here and leaves with its own exception type.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -86,15 +87,10 @@ namespace KNmProrrBD
                 }
                 return obj2;
             }
-            catch (TimeoutException)
+            catch (TimeoutException exception3)
             {
                 this.InicializaServer();
-                obj2 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (obj2 == null)
-                {
-                    return System.DBNull.Value;
-                }
-                return obj2;
+                throw new COMException(exception3.GetType().FullName + this.Message);
             }
             catch (Exception exception2)
             {
@@ -479,8 +475,9 @@ namespace KNmProrrBD
         }
 
         /// <summary>
-        /// Retries once after a connection failure or a timeout, re-sending the same pDataIN.
-        /// pStError is filled by the service on every successful path.
+        /// Retries once after a connection failure, re-sending the same pDataIN. After a timeout the
+        /// server may already have run it, so it reconnects and reports the timeout with Message
+        /// without resending. pStError is filled by the service on every successful path.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -509,13 +506,10 @@ namespace KNmProrrBD
                 pDataOUT = dataOUT;
                 return num3;
             }
-            catch (TimeoutException)
+            catch (TimeoutException exception3)
             {
                 this.InicializaServer();
-                objArray3 = (object[])pDataIN;
-                num3 = this.com.EjecutarSQL(objArray3, out dataOUT, out pStError);
-                pDataOUT = dataOUT;
-                return num3;
+                throw new COMException(exception3.GetType().FullName + "  " + this.Message);
             }
             catch (Exception exception2)
             {
@@ -582,7 +576,7 @@ namespace KNmProrrBD
         }
 
         /// <summary>
-        /// Each call builds a new channel and replaces the previous one in com.
+        /// Each call builds a new channel, aborts the previous one and replaces it in com.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
@@ -590,6 +584,10 @@ namespace KNmProrrBD
             this.g_valueB = valueB;
             // The two values are passed to ServiceWrapper in the same order they were received.
             ServiceWrapper<IProrrateoService> wrapper = new ServiceWrapper<IProrrateoService>(valueA, valueB);
+            if (this.com != null)
+            {
+                ((IClientChannel)this.com).Abort();
+            }
             this.com = wrapper.Channel;
         }
 

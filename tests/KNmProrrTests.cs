@@ -79,6 +79,11 @@ namespace KNmProrrBD.Tests
             Assert.Equal(2, this.server.EjecutarSQL(new object[] { "UPDATE t SET a = :a", 5 }, out this.dataOut, out this.error));
             Assert.Equal(new object[] { "UPDATE t SET a = :a,5" }, this.dataOut);
             Assert.Equal("", this.error);
+            // Under Mono a dropped session shows as a timeout: the call may have run, so it is
+            // not sent again, but the next call goes through a new session.
+            this.Reopen();
+            Assert.Contains("TimeoutException", Assert.Throws<COMException>(() => this.server.EjecutarSQL(new object[] { "UPDATE t" }, out this.dataOut, out this.error)).Message);
+            Assert.Equal(1, this.server.EjecutarSQL(new object[] { "UPDATE t" }, out this.dataOut, out this.error));
         }
 
         [Fact]
@@ -129,6 +134,10 @@ namespace KNmProrrBD.Tests
             object parameters = "p";
             this.server.AS_Execute("Clientes", "DELETE", ref parameters, ref this.owner);
             Assert.Equal("DELETE(p)", this.owner);
+            this.Reopen();
+            Assert.Contains("TimeoutException", Assert.Throws<COMException>(() => this.server.AS_ApplyUpdates("Clientes", new byte[] { 9 }, 0, out this.count, ref this.owner)).Message);
+            this.server.AS_ApplyUpdates("Clientes", new byte[] { 9 }, 0, out this.count, ref this.owner);
+            Assert.Equal("{9}", this.owner);
         }
 
         [Fact]
