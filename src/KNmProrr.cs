@@ -61,17 +61,16 @@ namespace KNmProrrBD
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
-            object obj2;
             try
             {
-                obj2 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result goes back to COM as DBNull.Value, so the caller gets a null
                 // variant rather than nothing.
-                if (obj2 == null)
+                if (result == null)
                 {
                     return System.DBNull.Value;
                 }
-                return obj2;
+                return result;
             }
             catch (FaultException exception)
             {
@@ -80,21 +79,21 @@ namespace KNmProrrBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                obj2 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (obj2 == null)
+                object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null)
                 {
                     return System.DBNull.Value;
                 }
-                return obj2;
+                return result;
             }
-            catch (TimeoutException exception3)
+            catch (TimeoutException exception)
             {
                 this.InicializaServer();
-                throw new COMException(exception3.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.Message);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                throw new COMException(exception2.GetType().FullName + exception2.Message);
+                throw new COMException(exception.GetType().FullName + exception.Message);
             }
         }
 
@@ -108,17 +107,17 @@ namespace KNmProrrBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (CommunicationException exception2)
+            catch (CommunicationException exception)
             {
-                throw new COMException(exception2.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (TimeoutException exception3)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception3.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (Exception exception4)
+            catch (Exception exception)
             {
-                throw new COMException(exception4.GetType().FullName + "  " + exception4.Message);
+                throw new COMException(exception.GetType().FullName + "  " + exception.Message);
             }
         }
 
@@ -153,13 +152,13 @@ namespace KNmProrrBD
                 this.InicializaServer();
                 return this.com.AS_DataRequest(ProviderName, data);
             }
-            catch (TimeoutException exception2)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception2.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.Message);
             }
-            catch (Exception exception3)
+            catch (Exception exception)
             {
-                throw new COMException(exception3.GetType().FullName + exception3.Message);
+                throw new COMException(exception.GetType().FullName + exception.Message);
             }
         }
 
@@ -177,17 +176,17 @@ namespace KNmProrrBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (CommunicationException exception2)
+            catch (CommunicationException exception)
             {
-                throw new COMException(exception2.Message);
+                throw new COMException(exception.Message);
             }
-            catch (TimeoutException exception3)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception3.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.Message);
             }
-            catch (Exception exception4)
+            catch (Exception exception)
             {
-                throw new COMException(exception4.GetType().FullName + exception4.Message);
+                throw new COMException(exception.GetType().FullName + exception.Message);
             }
         }
 
@@ -209,13 +208,13 @@ namespace KNmProrrBD
                 this.InicializaServer();
                 return this.com.AS_GetParams(ProviderName, ref OwnerData);
             }
-            catch (TimeoutException exception2)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception2.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.Message);
             }
-            catch (Exception exception3)
+            catch (Exception exception)
             {
-                throw new COMException(exception3.GetType().FullName + exception3.Message);
+                throw new COMException(exception.GetType().FullName + exception.Message);
             }
         }
 
@@ -234,13 +233,13 @@ namespace KNmProrrBD
                 this.InicializaServer();
                 return this.com.AS_GetProviderNames();
             }
-            catch (TimeoutException exception2)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception2.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.Message);
             }
-            catch (Exception exception3)
+            catch (Exception exception)
             {
-                throw new COMException(exception3.GetType().FullName + exception3.Message);
+                throw new COMException(exception.GetType().FullName + exception.Message);
             }
         }
 
@@ -269,14 +268,13 @@ namespace KNmProrrBD
             {
                 data = new object[] { Params };
             }
-            object obj2;
             try
             {
-                obj2 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref data, ref OwnerData);
+                object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref data, ref OwnerData);
                 // The caller's Params is reset to an empty string. Values the service returns
                 // through data are not passed back.
                 Params = "";
-                return obj2;
+                return result;
             }
             catch (FaultException exception)
             {
@@ -285,20 +283,20 @@ namespace KNmProrrBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                obj2 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref data, ref OwnerData);
+                object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref data, ref OwnerData);
                 Params = "";
-                return obj2;
+                return result;
             }
             catch (TimeoutException)
             {
                 this.InicializaServer();
-                obj2 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref data, ref OwnerData);
+                object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref data, ref OwnerData);
                 Params = "";
-                return obj2;
+                return result;
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                throw new COMException(exception2.GetType().FullName + exception2.Message);
+                throw new COMException(exception.GetType().FullName + exception.Message);
             }
         }
 
@@ -317,13 +315,13 @@ namespace KNmProrrBD
                 this.InicializaServer();
                 return this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
-            catch (TimeoutException exception2)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception2.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.Message);
             }
-            catch (Exception exception3)
+            catch (Exception exception)
             {
-                throw new COMException(exception3.GetType().FullName + exception3.Message);
+                throw new COMException(exception.GetType().FullName + exception.Message);
             }
         }
 
@@ -340,17 +338,17 @@ namespace KNmProrrBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (CommunicationException exception2)
+            catch (CommunicationException exception)
             {
-                throw new COMException(exception2.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (TimeoutException exception3)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception3.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (Exception exception4)
+            catch (Exception exception)
             {
-                throw new COMException(exception4.GetType().FullName + "  " + exception4.Message);
+                throw new COMException(exception.GetType().FullName + "  " + exception.Message);
             }
         }
 
@@ -367,17 +365,17 @@ namespace KNmProrrBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (CommunicationException exception2)
+            catch (CommunicationException exception)
             {
-                throw new COMException(exception2.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (TimeoutException exception3)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception3.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (Exception exception4)
+            catch (Exception exception)
             {
-                throw new COMException(exception4.GetType().FullName + "  " + exception4.Message);
+                throw new COMException(exception.GetType().FullName + "  " + exception.Message);
             }
         }
 
@@ -394,17 +392,17 @@ namespace KNmProrrBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (CommunicationException exception2)
+            catch (CommunicationException exception)
             {
-                throw new COMException(exception2.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (TimeoutException exception3)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception3.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (Exception exception4)
+            catch (Exception exception)
             {
-                throw new COMException(exception4.GetType().FullName + "  " + exception4.Message);
+                throw new COMException(exception.GetType().FullName + "  " + exception.Message);
             }
         }
 
@@ -427,25 +425,25 @@ namespace KNmProrrBD
             try
             {
                 object[] dataOUT;
-                int num = this.com.Generic(data, out dataOUT);
+                int result = this.com.Generic(data, out dataOUT);
                 pDataOUT = dataOUT;
-                return num;
+                return result;
             }
             catch (FaultException exception)
             {
                 throw new COMException(exception.Message);
             }
-            catch (CommunicationException exception2)
+            catch (CommunicationException exception)
             {
-                throw new COMException(exception2.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.Message);
             }
-            catch (TimeoutException exception3)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception3.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.Message);
             }
-            catch (Exception exception4)
+            catch (Exception exception)
             {
-                throw new COMException(exception4.GetType().FullName + exception4.Message);
+                throw new COMException(exception.GetType().FullName + exception.Message);
             }
         }
 
@@ -460,17 +458,17 @@ namespace KNmProrrBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (CommunicationException exception2)
+            catch (CommunicationException exception)
             {
-                throw new COMException(exception2.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (TimeoutException exception3)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception3.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (Exception exception4)
+            catch (Exception exception)
             {
-                throw new COMException(exception4.GetType().FullName + "  " + exception4.Message);
+                throw new COMException(exception.GetType().FullName + "  " + exception.Message);
             }
         }
 
@@ -481,18 +479,13 @@ namespace KNmProrrBD
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
-            object[] data;
-            int num;
             object[] dataOUT;
-            object[] objArray3;
-            int num3;
             try
             {
-                data = (object[])pDataIN;
-                object[] dataOUT2;
-                num = this.com.EjecutarSQL(data, out dataOUT2, out pStError);
-                pDataOUT = dataOUT2;
-                return num;
+                object[] data = (object[])pDataIN;
+                int result = this.com.EjecutarSQL(data, out dataOUT, out pStError);
+                pDataOUT = dataOUT;
+                return result;
             }
             catch (FaultException exception)
             {
@@ -501,19 +494,18 @@ namespace KNmProrrBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                objArray3 = (object[])pDataIN;
-                num3 = this.com.EjecutarSQL(objArray3, out dataOUT, out pStError);
+                int result = this.com.EjecutarSQL((object[])pDataIN, out dataOUT, out pStError);
                 pDataOUT = dataOUT;
-                return num3;
+                return result;
             }
-            catch (TimeoutException exception3)
+            catch (TimeoutException exception)
             {
                 this.InicializaServer();
-                throw new COMException(exception3.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                throw new COMException(exception2.GetType().FullName + "  " + exception2.Message);
+                throw new COMException(exception.GetType().FullName + "  " + exception.Message);
             }
         }
 
@@ -549,29 +541,29 @@ namespace KNmProrrBD
                 this.g_data_in = p_data_in;
                 object[] inValues = (object[]) p_data_in;
                 object[] outValues;
-                int num = this.com.ProgramLogin(inValues, out outValues, out p_txtError);
+                int result = this.com.ProgramLogin(inValues, out outValues, out p_txtError);
                 p_data_out = outValues;
-                return num;
+                return result;
             }
             catch (FaultException exception)
             {
                 throw new COMException(exception.Message);
             }
-            catch (CommunicationException exception2)
+            catch (CommunicationException exception)
             {
                 p_data_out = 0;
-                p_txtError = exception2.Message;
+                p_txtError = exception.Message;
                 return 0;
             }
-            catch (TimeoutException exception3)
+            catch (TimeoutException exception)
             {
                 p_data_out = 0;
-                p_txtError = exception3.Message;
+                p_txtError = exception.Message;
                 return 0;
             }
-            catch (Exception exception4)
+            catch (Exception exception)
             {
-                throw new COMException(exception4.Message);
+                throw new COMException(exception.Message);
             }
         }
 
