@@ -68,7 +68,7 @@ namespace KNmProrrBD
                 // variant rather than nothing.
                 if (result == null)
                 {
-                    return System.DBNull.Value;
+                    return DBNull.Value;
                 }
                 return result;
             }
@@ -82,7 +82,7 @@ namespace KNmProrrBD
                 object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (result == null)
                 {
-                    return System.DBNull.Value;
+                    return DBNull.Value;
                 }
                 return result;
             }
@@ -129,7 +129,7 @@ namespace KNmProrrBD
             object[] data;
             // Any value other than DBNull must be an object[]. The cast happens before the try, so
             // a wrong type is not turned into a COMException.
-            if (!(Data is System.DBNull))
+            if (!(Data is DBNull))
             {
                 data = (object[]) Data;
             }
@@ -253,7 +253,7 @@ namespace KNmProrrBD
                 CommandText = "";
             }
             // DBNull Params becomes "" and is then wrapped below, so the service receives { "" }.
-            if (Params is System.DBNull)
+            if (Params is DBNull)
             {
                 Params = "";
             }
@@ -414,7 +414,7 @@ namespace KNmProrrBD
             object[] data;
             // DBNull becomes { "" }. Any other value must be an object[], and it is cast before
             // the try.
-            if (pDataIN is System.DBNull)
+            if (pDataIN is DBNull)
             {
                 data = new object[] { "" };
             }
