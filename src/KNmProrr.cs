@@ -331,8 +331,8 @@ namespace KNmProrrBD
             {
                 // The cast is inside the try, so a non-array input is reported as a COMException
                 // naming InvalidCastException.
-                object[] dataOUT = (object[])pDataIN;
-                this.com.AsignaEmpresa(dataOUT);
+                object[] data = (object[])pDataIN;
+                this.com.AsignaEmpresa(data);
             }
             catch (FaultException exception)
             {
