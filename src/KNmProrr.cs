@@ -44,11 +44,11 @@ namespace KNmProrrBD
         private object g_data_out;
         private string g_Txterror;
         /// <summary>
-        /// The two values passed to Set_Appserver, kept so that InicializaServer can build a new
+        /// The host and port passed to Set_Appserver, kept so that InicializaServer can build a new
         /// channel from them.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
         /// <summary>
         /// Appended to COM errors for connection and timeout failures that are not retried.
         /// </summary>
@@ -515,7 +515,7 @@ namespace KNmProrrBD
         /// </summary>
         private void InicializaServer()
         {
-            this.Set_Appserver(this.g_valueA, this.g_valueB);
+            this.Set_Appserver(this.g_host, this.g_port);
             // A result of 1 is treated as a failed login. A transport failure inside ProgramLogin
             // returns 0 instead, so it does not throw here.
             if (this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror) == 1)
@@ -572,8 +572,8 @@ namespace KNmProrrBD
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
+            this.g_host = valueA;
+            this.g_port = valueB;
             // The two values are passed to ServiceWrapper in the same order they were received.
             ServiceWrapper<IProrrateoService> wrapper = new ServiceWrapper<IProrrateoService>(valueA, valueB);
             if (this.com != null)
